@@ -103,11 +103,11 @@ namespace FrostThrowerNamespace
 					}
 					else if (breakOnForceNoSpawn != null)
 					{
-						breakOnForceNoSpawn.BreakExplosion(breakOnForce.forcePower, lastHitPosition, breakOnForce.forceRadius, 0);
+						breakOnForceNoSpawn.BreakExplosion(breakOnForceNoSpawn.forcePower, lastHitPosition, breakOnForceNoSpawn.forceRadius, 0);
 					}
 					else if (breakOnForceNoScaling != null)
 					{
-						breakOnForceNoScaling.BreakExplosion(breakOnForce.forcePower, lastHitPosition, breakOnForce.forceRadius, 0);
+						breakOnForceNoScaling.BreakExplosion(breakOnForceNoScaling.forcePower, lastHitPosition, breakOnForceNoScaling.forceRadius, 0);
 					}
 					return; 
 				}

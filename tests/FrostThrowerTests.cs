@@ -11,6 +11,7 @@ public class FrostThrowerTests
 	{
 		Application.LoadLevel();
 		GameObject.Destroy(OnLevelLoad.Instance.gameObject);
+		Game.OnSimulationToggle = null;
 		AddPiece.isSimulating = false;
 		Host.Boot();
 	}

@@ -132,11 +132,12 @@ public static class Host
 	public static void Fire(Transform machine, List<GameObject> targets, float seconds)
 	{
 		FreezeOnTouch mist = machine.GetComponentInChildren<FreezeOnTouch>();
+		ParticleSystem emitter = machine.GetComponentInChildren<ParticleSystem>();
 		Input.keysDown.Add("y");
 		for(int i = 0; i < Math.Round(seconds / Time.fixedDeltaTime); ++i)
 		{
 			Step();
-			if(machine.GetComponentInChildren<ParticleSystem>().emissionRate > 0f)
+			if(emitter.emissionRate > 0f)
 			{
 				foreach(GameObject target in targets)
 				{

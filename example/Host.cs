@@ -48,12 +48,12 @@ public static class Host
 		Console.WriteLine(loader.DisplayName + " by " + loader.Author + ", version " + loader.Version);
 	}
 
-	// Physics steps: Start once, coroutines, FixedUpdate.
+	// A frame: physics steps, then Update.
 	public static void Step(int count = 1)
 	{
-		for(int i = 0; i < count; ++i)
+		for(int i = 0; i <= count; ++i)
 		{
-			time += Time.fixedDeltaTime;
+			if(i < count) time += Time.fixedDeltaTime;
 			foreach(IEnumerator routine in new List<IEnumerator>(waiting.Keys))
 			{
 				if(waiting[routine] <= time)
@@ -65,11 +65,11 @@ public static class Host
 			foreach(MonoBehaviour behaviour in GameObject.FindObjectsOfType<MonoBehaviour>())
 			{
 				if(started.Add(behaviour)) Resume(Send(behaviour, "Start") as IEnumerator);
-				Send(behaviour, "FixedUpdate");
+				Send(behaviour, i < count ? "FixedUpdate" : "Update");
 			}
-			Input.keysDown.Clear();
-			Input.keysUp.Clear();
 		}
+		Input.keysDown.Clear();
+		Input.keysUp.Clear();
 	}
 
 	private static object Send(MonoBehaviour behaviour, string message)

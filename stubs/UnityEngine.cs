@@ -286,7 +286,7 @@ namespace UnityEngine
 		}
 	}
 
-	// Keys pressed and released in this step.
+	// Keys pressed and released in this frame.
 	public static class Input
 	{
 		public static List<string> keysDown = new List<string>();

@@ -79,13 +79,13 @@ public class FrostThrowerTests
 		hold.GetComponent<MyBlockInfo>().toggleModeEnabled = false;
 		ParticleSystem toggled = Host.StartSimulation(hold).GetComponentInChildren<ParticleSystem>();
 		Input.keysDown.Add("y");
-		Host.Step();
+		Host.Step(0);
 		Input.keysDown.Add("x");
 		Input.keysUp.Add("y");
 		Host.Step();
 		Assert.Equal("0 20", held.emissionRate + " " + toggled.emissionRate);
 		Input.keysDown.Add("y");
-		Host.Step();
+		Host.Step(2);
 		Assert.Equal("20 0", held.emissionRate + " " + toggled.emissionRate);
 	}
 

@@ -96,6 +96,7 @@ namespace FrostThrowerNamespace
 				else if(cold >= 2f)
 				{
 					frozen = true; 
+					frozenThisFixedUpdate = 0; 
 					if(bleedOnJointBreak != null) bleedOnJointBreak.KillMe(false); 
 					if (breakOnForce != null)
 					{
@@ -195,8 +196,7 @@ namespace FrostThrowerNamespace
 		
 		/// <summary>
 		/// Objects that already carry an IceTag are skipped, so repeated calls on toggle do not
-		/// stack tags. An object with both a bleed component and a rigidbody can appear twice in
-		/// the list.
+		/// stack tags.
 		/// </summary>
 		GameObject[] GetListOverStuffToFreeze()
 		{
@@ -214,7 +214,7 @@ namespace FrostThrowerNamespace
 			Rigidbody[] rigidbodies = GameObject.FindObjectsOfType<Rigidbody>(); 
 			for(int i = 0; i < rigidbodies.Length; ++i)
 			{
-				if(null == rigidbodies[i].GetComponent<IceTag>())
+				if(null == rigidbodies[i].GetComponent<IceTag>() && !objectList.Contains(rigidbodies[i].gameObject))
 				{
 					objectList.Add(rigidbodies[i].gameObject); 
 				}
@@ -263,7 +263,7 @@ namespace FrostThrowerNamespace
 			}
 		}
 		
-		public void FixedUpdate ()
+		public void Update ()
 		{
 			if(AddPiece.isSimulating)
 			{

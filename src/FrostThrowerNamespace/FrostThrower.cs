@@ -11,7 +11,6 @@ namespace FrostThrowerNamespace
 	/// </summary>
 	public class NewIceTag : IceTag
 	{
-		//I added theese
 		private int frozenThisFixedUpdate = 0; 
 		public float cold = 0f; 
 		private float orgTorqueForce = 0f; 

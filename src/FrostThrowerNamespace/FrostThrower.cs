@@ -146,7 +146,7 @@ namespace FrostThrowerNamespace
 		
 		public void Start ()
 		{
-			Game.OnSimulationToggle += DoStuff; 
+			Game.OnSimulationToggle += AddIceTags; 
 		}
 		
 		public void GetIceTexture()
@@ -180,11 +180,11 @@ namespace FrostThrowerNamespace
 			else if(checkIfLevelIsLoaded == null)
 			{
 				checkIfLevelIsLoaded = new GameObject("checkIfLevelIsLoaded"); 
-				DoStuff(false); 
+				AddIceTags(false); 
 			}
 		}
 		
-		public void DoStuff(bool t)
+		public void AddIceTags(bool t)
 		{
 			GameObject[] objectsWithCorrectComponents = GetListOverStuffToFreeze(); 
 			for(int i = 0; i < objectsWithCorrectComponents.Length; ++i)
